@@ -72,6 +72,7 @@ namespace Html2PdfConverter
 
             // This throws FormatException if the text is not valid Base64.
             byte[] decodedBytes = Convert.FromBase64String(encodedParam);
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             String decodedParam = Encoding.GetEncoding(28599).GetString(decodedBytes);
 
             string[] paramArr = decodedParam.Split('|');
@@ -123,9 +124,9 @@ namespace Html2PdfConverter
             htmlToPdfConverter.PdfDocumentOptions.PdfCompressionLevel = PdfCompressionLevel.NoCompression;
 
             if (isDocLandscape){
-                htmlToPdfConverter.PdfDocumentOptions.PdfPageOrientation = PdfPageOrientation.Portrait;
-            }else{
                 htmlToPdfConverter.PdfDocumentOptions.PdfPageOrientation = PdfPageOrientation.Landscape;
+            }else{
+                htmlToPdfConverter.PdfDocumentOptions.PdfPageOrientation = PdfPageOrientation.Portrait;
             }
            
             htmlToPdfConverter.PdfViewerPreferences.PageLayout = ViewerPageLayout.SinglePage;

@@ -86,8 +86,8 @@ namespace Html2PdfConverter
             Console.WriteLine("PDF DOSYASI HAZIRLANIYOR...");
 
             string websiteURL = paramArr[0];
-            // ".html" is replaced before ".htm"; in the other order, ".html" would become ".pdfl".
-            string htmlFilePath = paramArr[0].Replace(".html",".pdf").Replace(".htm", ".pdf");
+            // The extension is replaced whatever its case, so the PDF never overwrites the source.
+            string htmlFilePath = Path.ChangeExtension(paramArr[0], ".pdf");
             bool isDocLandscape = true;
             string email = paramArr[2];
             string emailSubject = "Rapor";

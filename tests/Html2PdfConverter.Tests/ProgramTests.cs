@@ -43,11 +43,11 @@ namespace Html2PdfConverter.Tests
         }
 
         [Theory]
-        [InlineData("1", true)]
-        [InlineData("0", false)]
-        public void ArgumentConvertsHtmlToPdfBesideIt(string flag, bool landscape)
+        [InlineData("1", true, "rapor.html")]
+        [InlineData("0", false, "RAPOR.HTML")]
+        public void ArgumentConvertsHtmlToPdfBesideIt(string flag, bool landscape, string name)
         {
-            string html = Html("rapor.html");
+            string html = Html(name);
             string output = Run(Encode(html + "|" + flag + "|null|1"));
             using var pdf = PdfDocument.Open(Path.ChangeExtension(html, ".pdf"));
             var page = pdf.GetPage(1);

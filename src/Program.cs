@@ -45,8 +45,8 @@ namespace Html2PdfConverter
         
         static void Main(string[] args)
         {
-            var uygulamaURL = AppDomain.CurrentDomain.BaseDirectory;
-            var filePath = uygulamaURL + "/encodedParam.txt";
+            var appDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            var filePath = appDirectory + "/encodedParam.txt";
             string encodedParam;
            
             // The parameter file is used only when no argument is given. It is deleted after
@@ -85,9 +85,9 @@ namespace Html2PdfConverter
 
             Console.WriteLine("PDF DOSYASI HAZIRLANIYOR...");
 
-            string websiteURL = paramArr[0];
+            string htmlFilePath = paramArr[0];
             // The extension is replaced whatever its case, so the PDF never overwrites the source.
-            string htmlFilePath = Path.ChangeExtension(paramArr[0], ".pdf");
+            string pdfFilePath = Path.ChangeExtension(paramArr[0], ".pdf");
             bool isDocLandscape = true;
             string email = paramArr[2];
             string emailSubject = "Rapor";
@@ -131,7 +131,7 @@ namespace Html2PdfConverter
            
             htmlToPdfConverter.PdfViewerPreferences.PageLayout = ViewerPageLayout.SinglePage;
 
-            htmlToPdfConverter.ConvertHtmlFileToFile(websiteURL, htmlFilePath);
+            htmlToPdfConverter.ConvertHtmlFileToFile(htmlFilePath, pdfFilePath);
 
             if(email != "null"){
 
@@ -139,7 +139,7 @@ namespace Html2PdfConverter
                 // argument early.
                 string safeEmail = email.Replace("\"", "");
                 string safeSubject = emailSubject.Replace("\"", "");
-                string safePdfPath = htmlFilePath.Replace("\"", "");
+                string safePdfPath = pdfFilePath.Replace("\"", "");
                 string mailParams = "/c ipm.note /m " + QuoteArgument(safeEmail + "?subject=" + safeSubject) + " /a " + QuoteArgument(safePdfPath);
 
                 try

@@ -100,8 +100,8 @@ namespace Html2PdfConverter
                 }else{
                     // A subject chosen by export type applies only when no explicit subject was
                     // passed.
-                    if(paramArr[3] == "2") emailSubject = "Sipariş Gönderim Detayı";
-                    else if(paramArr[3] == "4") emailSubject = "Bağlantı Gönderim Detayı";
+                    if(exportType == "2") emailSubject = "Sipariş Gönderim Detayı";
+                    else if(exportType == "4") emailSubject = "Bağlantı Gönderim Detayı";
                 }
             }
             

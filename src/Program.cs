@@ -87,7 +87,7 @@ namespace Html2PdfConverter
 
             string htmlFilePath = paramArr[0];
             // The extension is replaced whatever its case, so the PDF never overwrites the source.
-            string pdfFilePath = Path.ChangeExtension(paramArr[0], ".pdf");
+            string pdfFilePath = Path.ChangeExtension(htmlFilePath, ".pdf");
             bool isDocLandscape = true;
             string email = paramArr[2];
             string emailSubject = "Rapor";
